@@ -14,6 +14,8 @@ using Android.Net;
 using System.Net;
 using WDM.Droid;
 
+[assembly: Dependency(typeof(WDM.Droid.EmailService_Droid))]
+
 namespace WDM.Droid
 {
     /// <summary>

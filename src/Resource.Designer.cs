@@ -1,9 +1,46 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("WDM.Droid.Resource", IsApplication=true)]
+
 namespace WDM.Droid {
 	
 	
 	public partial class Resource {
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7F070000
+			public const int notification_icon_new = 2131165184;
+			
+			// aapt resource value: 0x7F070001
+			public const int wdm_logo = 2131165185;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Raw {
+			
+			// aapt resource value: 0x7F0E0000
+			public const int WDMSQLite = 2131623936;
+			
+			// aapt resource value: 0x7F0E0001
+			public const int stopin15 = 2131623937;
+			
+			// aapt resource value: 0x7F0E0002
+			public const int stopnow = 2131623938;
+			
+			static Raw() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Raw() {
+			}
+		}
 		
 		public partial class Styleable {
 			

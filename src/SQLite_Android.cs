@@ -17,6 +17,8 @@ using Android.App;
 using Android.OS;
 using System.IO.Compression;
 
+[assembly: Dependency(typeof(WDM.Droid.SQLite_Android))]
+
 namespace WDM.Droid
 {
     /// <summary>

@@ -10,6 +10,8 @@ using WDM.Droid;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(WDM.Droid.timeServices_Droid))]
+
 namespace WDM.Droid
 {
     /// <summary>

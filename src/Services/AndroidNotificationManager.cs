@@ -11,6 +11,8 @@ using Android.Content;
 using Android.Graphics;
 using Android.Media;
 
+[assembly: Dependency(typeof(WDM.Droid.Services.AndroidNotificationManager))]
+
 namespace WDM.Droid.Services
 {
     /// <summary>

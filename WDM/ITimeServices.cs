@@ -1,0 +1,7 @@
+namespace WDM
+{
+    public interface ITimeServices
+    {
+        double getTimeDifference(string driversBaseTimeZone);
+    }
+}

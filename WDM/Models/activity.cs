@@ -1,0 +1,8 @@
+namespace WDM.Models
+{
+    public enum activity
+    {
+        gotowork,
+        gotorest
+    }
+}
