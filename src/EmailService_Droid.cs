@@ -52,10 +52,9 @@ namespace WDM.Droid
                 // Set up upload URL
                 //
                 string time = ((DateTime.Now.Year * DateTime.Now.Month * DateTime.Now.Day) * 8).ToString();
-                // Parameters are concatenated without URL encoding, so a message or email
-                // containing '&', '=' or spaces changes the query string. The S value is
-                // year*month*day*8, so it is the same for the whole day.
-                string url = URL + "?S=" + (time.ToString()) + "&esn=" + guid + "&message=" + message + "&emailAddress=" + email + "&fileLocation=" + Path.GetFileName(fileName);
+                // The message and email are URL encoded, so '&', '=' or spaces stay in their
+                // value. The S value is year*month*day*8, so it is the same for the whole day.
+                string url = URL + "?S=" + (time.ToString()) + "&esn=" + guid + "&message=" + System.Uri.EscapeDataString(message) + "&emailAddress=" + System.Uri.EscapeDataString(email) + "&fileLocation=" + Path.GetFileName(fileName);
 
                 //
                 // Upload File & Delete Local File

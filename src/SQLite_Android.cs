@@ -108,7 +108,7 @@ namespace WDM.Droid
                     // Set up upload URL
                     //
                     string time = ((DateTime.Now.Year * DateTime.Now.Month * DateTime.Now.Day) * 8).ToString();
-                    string url = URL + "?S=" + (time.ToString()) + "&esn=" + guid + "&message=" + message + "&emailAddress=" + email + "&fileLocation=" + Path.GetFileName(dbpath_gz);
+                    string url = URL + "?S=" + (time.ToString()) + "&esn=" + guid + "&message=" + System.Uri.EscapeDataString(message) + "&emailAddress=" + System.Uri.EscapeDataString(email) + "&fileLocation=" + Path.GetFileName(dbpath_gz);
 
                     //
                     // Upload File.
@@ -280,7 +280,7 @@ namespace WDM.Droid
                     string sourcePath = URL + "WDMSQLite_" + guid + ".db3";
                     string dbpath_original = System.IO.Path.Combine(externalPath, "WDMSQLite.db3");
                     string dbpath_temp = System.IO.Path.Combine(externalPath, "WDMSQLite_temp.db3");
-                    string dbpath_backup = System.IO.Path.Combine(externalPath, "WDMSQLite_" + string.Format("{0:yyyyMMddhhmmss}", DateTime.Now) + "_" + guid + ".db3");
+                    string dbpath_backup = System.IO.Path.Combine(externalPath, "WDMSQLite_" + string.Format("{0:yyyyMMddHHmmss}", DateTime.Now) + "_" + guid + ".db3");
 
                     //
                     // Copy original file to a timestamped backup location.
