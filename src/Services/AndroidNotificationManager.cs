@@ -173,8 +173,8 @@ namespace WDM.Droid.Services
                 var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, pendingIntentId, intent, PendingIntentFlags.UpdateCurrent);
 
 
-                // This uses the channel chosen at creation time. Later updates keep the builder's
-                // original channel id, whichever manager they use to post.
+                // This uses the channel chosen at creation time. Later updates put the channel
+                // selected for their level on the builder.
                 builder = new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context, avaliableChannels[selectedChannel].channelId)
                   .SetContentIntent(pendingIntent)
                   .SetContentTitle(title)
@@ -347,6 +347,7 @@ namespace WDM.Droid.Services
                 builder.MActions[0] = new AndroidX.Core.App.NotificationCompat.Action(0, action_button_name, pendingIntentToggleWork);
             }
 
+            builder.SetChannelId(avaliableChannels[selectedChannel].channelId);
             notification = builder.Build();
 
             //
@@ -449,8 +450,9 @@ namespace WDM.Droid.Services
             {
 
                 avaliableChannels.Add("alert", new channels());
-                // The channelId is never set on this entry. A builder created while "alert" is
-                // selected would get a null channel id.
+                avaliableChannels["alert"].channelId = channelId_alert;
+                avaliableChannels["alert"].channelName = channelName_alert;
+                avaliableChannels["alert"].channelDescription = channelDescription_alert;
                 avaliableChannels["alert"].manager = (NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService);
 
 
@@ -499,7 +501,9 @@ namespace WDM.Droid.Services
             {
 
                 avaliableChannels.Add("stopWork", new channels());
-                // The channelId is never set on this entry either.
+                avaliableChannels["stopWork"].channelId = channelId_stopWork;
+                avaliableChannels["stopWork"].channelName = channelName_stopWork;
+                avaliableChannels["stopWork"].channelDescription = channelDescription_stopWork;
                 avaliableChannels["stopWork"].manager = (NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService);
 
 

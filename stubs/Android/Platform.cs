@@ -12,7 +12,8 @@ namespace Android.Content
     public class Context
     {
         public const string NotificationService = "notification";
-        private readonly NotificationManager notificationManager = new NotificationManager();
+        // The device's one notification service: it outlives the app's launches.
+        private static readonly NotificationManager notificationManager = new NotificationManager();
 
         public Res.Resources Resources { get; internal set; }
         public string PackageName { get; internal set; }
