@@ -104,13 +104,13 @@ namespace WDM.Droid
                 if (attachementText != "")
                 {
                     //
-                    // If there is an attachment then also save file to local storage then delete it.
+                    // If there is an attachment then also save file to local storage and attach it.
                     //
                     string dbpath = System.IO.Path.Combine(externalPath, attachmentFileName);
                     System.IO.File.WriteAllText(dbpath, attachementText);
-                    // The file is deleted immediately after it is written, and it is never put on
-                    // the intent.
-                    System.IO.File.Delete(dbpath);                    
+                    Java.IO.File fileLocation = new Java.IO.File(dbpath);
+                    fileLocation.SetReadable(true, false);
+                    mail.PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(fileLocation));
 
                 }
 

@@ -236,9 +236,7 @@ namespace WDM.Droid
             var sqlFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             string checkPath = System.IO.Path.Combine(sqlFolder, "checks");
 
-            // The format uses "hh", a 12-hour clock without AM/PM, so morning and afternoon runs
-            // at the same time of day produce the same name.
-            checksZip = System.IO.Path.Combine(sqlFolder, "checks_" + string.Format("{0:yyyyMMddhhmmss}", DateTime.Now) + "_" + guid + ".gz");
+            checksZip = System.IO.Path.Combine(sqlFolder, "checks_" + string.Format("{0:yyyyMMddHHmmss}", DateTime.Now) + "_" + guid + ".gz");
             CompressDirectory(checkPath, checksZip);
             return checksZip;
 
