@@ -72,7 +72,7 @@ namespace WDM.Droid.Tests
                 Assert.Equal(id, manager.ScheduleNotification("Working", minutes + " min", activity.gotowork, minutes));
                 Notification posted = device.Posted[id];
                 Assert.Equal((channel, priority, category, minutes + " min"), (posted.ChannelId, posted.Priority, posted.Category, posted.Text));
-                Assert.Equal(sound, posted.Sound?.ToString().Substring(posted.Sound.ToString().LastIndexOf('/') + 1));
+                Assert.Equal(sound == null ? null : "android.resource://com.wdm.droid/raw/" + sound, posted.Sound?.ToString());
                 Assert.Equal(sound != null, posted.Vibrate != null);
             }
 
