@@ -127,7 +127,7 @@ namespace WDM.Droid
                 // send 
                 //
 
-                Android.App.Application.Context.StartActivity(Intent.CreateChooser(mail, "Send mail..."));
+                Android.App.Application.Context.StartActivity(Intent.CreateChooser(mail, "Send mail...").AddFlags(ActivityFlags.NewTask));
 
                 returnValue = true;
 
@@ -177,7 +177,7 @@ namespace WDM.Droid
                 // send 
                 //
 
-                Android.App.Application.Context.StartActivity(Intent.CreateChooser(mail, "Send mail..."));
+                Android.App.Application.Context.StartActivity(Intent.CreateChooser(mail, "Send mail...").AddFlags(ActivityFlags.NewTask));
 
                 returnValue = true;
 

@@ -306,7 +306,7 @@ namespace WDM.Droid
                         //
                         // Open temp DB & test table drivers returns records.
                         //
-                        SQLite.SQLiteConnection sqlliteTest = new SQLite.SQLiteConnection(dbpath_temp);
+                        using SQLite.SQLiteConnection sqlliteTest = new SQLite.SQLiteConnection(dbpath_temp);
                         List<int> test = sqlliteTest.Query<int>("SELECT count(*) FROM drivers");
                         sqlliteTest.Close();
 

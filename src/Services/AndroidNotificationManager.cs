@@ -267,9 +267,9 @@ namespace WDM.Droid.Services
                 //
                 // #51 - Sounds approperiate alerts at different times
                 // for drivers, they can't always see the screen.
-                // priority HIGH & Sound when less than 16 minutes until rest is required
+                // priority HIGH & Sound when 15 minutes or less remain until rest is required
                 // 
-                if (minutesToRestRequired < 16)
+                if (minutesToRestRequired <= 15)
                 {
                     action_category = NotificationCompat.CategoryAlarm;
                     action_priority = NotificationCompat.PriorityHigh;
@@ -322,7 +322,7 @@ namespace WDM.Droid.Services
                 //
                 builder.SetSound(null);
                 builder.SetVibrate(null);
-                builder.SetDefaults((int)NotificationDefaults.All);
+                builder.SetDefaults((int)NotificationDefaults.Lights);
             }//end of work start
 
             //

@@ -123,7 +123,8 @@ namespace Android.App
     {
         All = -1,
         Sound = 1,
-        Vibrate = 2
+        Vibrate = 2,
+        Lights = 4
     }
 
     // Keeps the channels created and the latest notification posted under each id, as the status bar shows them.

@@ -25,8 +25,11 @@ namespace Android.Content
             return name == NotificationService ? notificationManager : null;
         }
 
+        // Outside an Activity, Android starts one only in a new task.
         public void StartActivity(Intent intent)
         {
+            if (!(this is Activity) && !intent.Flags.HasFlag(ActivityFlags.NewTask))
+                throw new Util.AndroidRuntimeException("Calling StartActivity outside of an Activity needs ActivityFlags.NewTask");
             StartedActivities.Add(intent);
         }
     }
@@ -58,6 +61,13 @@ namespace Android.Content
         public string Type { get; private set; }
         public System.Type Component { get; }
         public OS.Bundle Extras { get; internal set; }
+        public ActivityFlags Flags { get; private set; }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
 
         public Intent SetAction(string action)
         {
@@ -85,6 +95,25 @@ namespace Android.Content
         public static Intent CreateChooser(Intent target, string title)
         {
             return new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+        }
+    }
+}
+
+namespace Android.Content
+{
+    [Flags]
+    public enum ActivityFlags
+    {
+        NewTask = 0x10000000
+    }
+}
+
+namespace Android.Util
+{
+    public class AndroidRuntimeException : Exception
+    {
+        public AndroidRuntimeException(string message) : base(message)
+        {
         }
     }
 }

@@ -81,7 +81,7 @@ namespace WDM.Droid.Tests
         private static Intent LastMail()
         {
             Intent chooser = Android.App.Application.Context.StartedActivities[^1];
-            Assert.Equal((Intent.ActionChooser, "Send mail..."), (chooser.Action, chooser.GetStringExtra(Intent.ExtraTitle)));
+            Assert.Equal((Intent.ActionChooser, "Send mail...", ActivityFlags.NewTask), (chooser.Action, chooser.GetStringExtra(Intent.ExtraTitle), chooser.Flags));
             Intent mail = (Intent)chooser.Extras.Get(Intent.ExtraIntent);
             Assert.Equal((Intent.ActionSend, "message/rfc822"), (mail.Action, mail.Type));
             return mail;
