@@ -97,10 +97,7 @@ namespace Android.Content
             return new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
         }
     }
-}
 
-namespace Android.Content
-{
     [Flags]
     public enum ActivityFlags
     {
