@@ -101,8 +101,8 @@ namespace WDM.Droid
                     //
                     using (FileStream fs = new FileInfo(dbpath_copy).OpenRead())
                     using (FileStream file = System.IO.File.Create(dbpath_gz))
-                    using (System.IO.Compression.GZipStream compassionateStream = new System.IO.Compression.GZipStream(file, CompressionMode.Compress))
-                        fs.CopyTo(compassionateStream);
+                    using (System.IO.Compression.GZipStream compressionStream = new System.IO.Compression.GZipStream(file, CompressionMode.Compress))
+                        fs.CopyTo(compressionStream);
 
                     //
                     // Set up upload URL
