@@ -54,7 +54,7 @@ namespace WDM.Droid
                 string time = ((DateTime.Now.Year * DateTime.Now.Month * DateTime.Now.Day) * 8).ToString();
                 // The message and email are URL encoded, so '&', '=' or spaces stay in their
                 // value. The S value is year*month*day*8, so it is the same for the whole day.
-                string url = URL + "?S=" + (time.ToString()) + "&esn=" + guid + "&message=" + System.Uri.EscapeDataString(message) + "&emailAddress=" + System.Uri.EscapeDataString(email) + "&fileLocation=" + Path.GetFileName(fileName);
+                string url = URL + "?S=" + time + "&esn=" + guid + "&message=" + System.Uri.EscapeDataString(message) + "&emailAddress=" + System.Uri.EscapeDataString(email) + "&fileLocation=" + Path.GetFileName(fileName);
 
                 //
                 // Upload File & Delete Local File

@@ -108,7 +108,7 @@ namespace WDM.Droid
                     // Set up upload URL
                     //
                     string time = ((DateTime.Now.Year * DateTime.Now.Month * DateTime.Now.Day) * 8).ToString();
-                    string url = URL + "?S=" + (time.ToString()) + "&esn=" + guid + "&message=" + System.Uri.EscapeDataString(message) + "&emailAddress=" + System.Uri.EscapeDataString(email) + "&fileLocation=" + Path.GetFileName(dbpath_gz);
+                    string url = URL + "?S=" + time + "&esn=" + guid + "&message=" + System.Uri.EscapeDataString(message) + "&emailAddress=" + System.Uri.EscapeDataString(email) + "&fileLocation=" + Path.GetFileName(dbpath_gz);
 
                     //
                     // Upload File.
@@ -410,8 +410,7 @@ namespace WDM.Droid
                 System.IO.File.Delete(dbpath_fixed);
             }
 
-            var sqlFilename = dbpath;
-            return new SQLite.SQLiteConnection(sqlFilename);
+            return new SQLite.SQLiteConnection(dbpath);
 
         }//end of funcion
 
