@@ -369,9 +369,7 @@ namespace WDM.Droid
         //
         public void exitApp()
         {
-#pragma warning disable CS0618 // Type or member is obsolete
             System.Environment.Exit(0);
-#pragma warning restore CS0618 // Type or member is obsolete
         }
 
 
