@@ -86,12 +86,12 @@ namespace WDM.Droid
             try
             {
 
-                TimeZoneInfo tziSydney = TimeZoneInfo.FindSystemTimeZoneById(timezone);
-                DateTime datetimeSydney = TimeZoneInfo.ConvertTime(thisTime, TimeZoneInfo.Local, tziSydney);
+                TimeZoneInfo tziBase = TimeZoneInfo.FindSystemTimeZoneById(timezone);
+                DateTime datetimeBase = TimeZoneInfo.ConvertTime(thisTime, TimeZoneInfo.Local, tziBase);
 
                 // Because both times come from the same instant, daylight saving is included. For
                 // example, a device in Brisbane with the driver based in VIC during DST gives +60.
-                returnValue = (datetimeSydney - thisTime).TotalMinutes;
+                returnValue = (datetimeBase - thisTime).TotalMinutes;
 
             }
             catch (Exception)
